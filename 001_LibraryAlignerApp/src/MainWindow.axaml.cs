@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 
@@ -30,6 +31,8 @@ public partial class MainWindow : Window
 
         _viewModel = viewModel;
         InitializeComponent();
+        CountsResultList.ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildFirstItemText());
+        AdvancedResultList.ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildSecondItemText());
         // DataContext is set after InitializeComponent, once the controls loaded from markup exist
         // to receive it.
         DataContext = _viewModel;

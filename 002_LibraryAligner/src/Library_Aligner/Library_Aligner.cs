@@ -45,8 +45,8 @@ namespace Library_Aligner
             using var _ = LibraryAligner.Core.LegacyProgress.Begin(
                 progress, cancellationToken,
                 StoreToUse._SpecModeCutting
-                    ? LibraryAligner.Core.AlignmentStage.WritingRankedResults
-                    : LibraryAligner.Core.AlignmentStage.Aligning);
+                    ? LibraryAligner.Core.AlignmentStage.Cutting
+                    : LibraryAligner.Core.AlignmentStage.Counting);
 
             S = StoreToUse;
             // This is set before alignment so the re-rank step after AlignFolder is skipped unless
@@ -88,7 +88,7 @@ namespace Library_Aligner
             // The "0,000" format pads small counts, so 5 prints as "0,005".
             progress?.Report(new LibraryAligner.Core.AlignmentProgress(8,
                 "Found " + RefSeqs.List.Count.ToString("0,000") + " reference sequences. Libraries = " + string.Join(", ", RefSeqs.Libraries),
-                StoreToUse._SpecModeCutting ? LibraryAligner.Core.AlignmentStage.WritingRankedResults : LibraryAligner.Core.AlignmentStage.Aligning));
+                StoreToUse._SpecModeCutting ? LibraryAligner.Core.AlignmentStage.Cutting : LibraryAligner.Core.AlignmentStage.Counting));
             cancellationToken.ThrowIfCancellationRequested();
             // A negative AlignSize, which is the default -1, means the mean size from the
             // references is used. The result is never below PieceSize. Example: mean 18 with
@@ -121,7 +121,7 @@ namespace Library_Aligner
                 Aligner.ExportCuttingResults(Path.Combine(S.PathFastQToSearch, "res_cutting.txt"), progress, cancellationToken);
 
             progress?.Report(new LibraryAligner.Core.AlignmentProgress(80, "Exporting result tables…",
-                StoreToUse._SpecModeCutting ? LibraryAligner.Core.AlignmentStage.WritingRankedResults : LibraryAligner.Core.AlignmentStage.Aligning));
+                StoreToUse._SpecModeCutting ? LibraryAligner.Core.AlignmentStage.Cutting : LibraryAligner.Core.AlignmentStage.Counting));
             Aligner.ExportResults(Path.Combine(S.PathFastQToSearch, "res_f.txt"));
 
             RefSeqs.Export_RefWithResults(Aligner, Path.Combine(S.PathFastQToSearch, "ref_f.txt"), lib);

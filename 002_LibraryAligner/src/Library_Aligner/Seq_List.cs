@@ -51,7 +51,7 @@ namespace Library_Aligner
                 return;
             // The reverse complement is taken before the schema cuts the sequence, so statics must
             // match the complemented strand.
-            var s = new Seq(S.ReverseComp_IncomingRefSequence ? SeqHelper.ReverseComplement(seq) : seq, Schema, Pieces, ReferenceIndex);
+            var s = new Seq(Library_Aligner.S.ReverseComp_IncomingRefSequence ? SeqHelper.ReverseComplement(seq) : seq, Schema, Pieces, ReferenceIndex);
             s.Name = Name;
             s.Library = LibraryName;
             // Skips the first two columns (name and sequence) and joins the rest with ";".

@@ -39,7 +39,7 @@ public sealed class CuttingService : ICuttingService {
 
         progress?.Report(new AlignmentProgress(0, "Calculating cutting outcomes from the FASTQ reads…", AlignmentStage.Cutting));
         (Store store, IReadOnlyList<string> generatedFiles) = await _engine
-            .RunAsync(request.ReferenceLibraryFile, request.FastqFolder, request.Options, enableCutting: true, progress, cancellationToken)
+            .RunAsync(request.ReferenceLibraryFile, request.FastqFolder, request.Options, cutting: true, progress, cancellationToken)
             .ConfigureAwait(false);
         // Cutting data is read from a static member on Store, not from the returned instance,
         // while the text check uses the instance.

@@ -41,7 +41,7 @@ public sealed class StarsAnalysisService : IStarsAnalysisService
             }
 
             LegacyProgress.Report("STARS analysis complete.", 100);
-            return OperationResult.Success("STARS analysis complete.", output);
+            return OperationResult.Success("STARS analysis complete.", [output]);
         }).ConfigureAwait(false);
     }
 
