@@ -1,28 +1,244 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using LibraryAligner.Core;
 
 namespace Library_Aligner
 {
     /// <summary>
-    /// The alignment engine. Placeholder until the engine issue writes it.
+    /// Aligns every read of a folder's sequencing files against the reference index: each
+    /// BitSize-long window of a read is looked up in Ref_Index.MainHash, and the reference Seq with
+    /// the most window hits is the read's target.
     /// </summary>
     public class Aligner
     {
+        /// <summary>
+        /// The current settings, read by the static parts of the engine.
+        /// </summary>
         public static Store s;
 
         public Library_Preference Preferences;
         public Dictionary<string, SourceStats> SourceStats;
         public AResultsManager AResultsManager;
 
+        Ref_Index Reference;
+        Seq_List RefSeqs;
+        string Folder;
+
         public Aligner(Seq_List refSeqs, int pieceSize, string folder, Store store)
         {
-            throw new NotImplementedException();
+            s = store;
+            Init(new Ref_Index(refSeqs, pieceSize), refSeqs, folder);
         }
 
+        /// <summary>
+        /// Takes a ready index; both may be null for an engine that only joins reads.
+        /// </summary>
         public Aligner(Ref_Index reference, Seq_List refSeqs, string folder)
+        {
+            Init(reference, refSeqs, folder);
+        }
+
+        void Init(Ref_Index reference, Seq_List refSeqs, string folder)
+        {
+            Reference = reference;
+            RefSeqs = refSeqs;
+            Folder = folder;
+            Preferences = new Library_Preference();
+            SourceStats = new Dictionary<string, SourceStats>();
+            AResultsManager = new AResultsManager();
+        }
+
+        /// <summary>
+        /// The .fastq, .fq, .fa and .fasta files of the folder and its subfolders, in name order.
+        /// Names starting with '.' are set aside and skipped.
+        /// </summary>
+        public static List<string> SequenceFiles(string folder)
+        {
+            string[] extensions = { ".fastq", ".fq", ".fa", ".fasta" };
+            return Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories)
+                .Where(f => !Path.GetFileName(f).StartsWith("."))
+                .Where(f => extensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
+                .OrderBy(f => f, StringComparer.Ordinal)
+                .ToList();
+        }
+
+        /// <summary>
+        /// Reads FASTQ (four-line records) or FASTA ('>' header, then sequence lines) records,
+        /// telling them apart by the first character of the file. FASTA records have no quality.
+        /// </summary>
+        public static IEnumerable<(string Header, string Sequence, string Quality)> ReadRecords(string path)
+        {
+            using var reader = new StreamReader(path);
+            string line;
+            while ((line = reader.ReadLine()) != null && line.Trim() == "") { }
+            if (line == null)
+                yield break;
+            if (line.StartsWith(">"))
+            {
+                var header = line;
+                var sequence = new System.Text.StringBuilder();
+                while ((line = reader.ReadLine()) != null)
+                {
+                    if (line.StartsWith(">"))
+                    {
+                        yield return (header, sequence.ToString(), "");
+                        header = line;
+                        sequence.Clear();
+                    }
+                    else
+                        sequence.Append(line.Trim());
+                }
+                yield return (header, sequence.ToString(), "");
+                yield break;
+            }
+            while (line != null)
+            {
+                if (line.Trim() != "")
+                {
+                    var sequence = reader.ReadLine() ?? "";
+                    reader.ReadLine();
+                    var quality = reader.ReadLine() ?? "";
+                    yield return (line, sequence.Trim(), quality.Trim());
+                }
+                line = reader.ReadLine();
+            }
+        }
+
+        public void AlignFolder(string folder, int minReadsToTarget, int minutesMaxPerFile, bool allowMultipleMatches, IProgress<AlignmentProgress>? progress = null, CancellationToken cancellationToken = default)
+        {
+            var files = SequenceFiles(folder);
+            var stage = s._SpecModeCutting ? AlignmentStage.Cutting : AlignmentStage.Counting;
+            using var report = new StreamWriter(Path.Combine(folder, "Report.txt"));
+            report.WriteLine("File\tIndex\tReads\tUnique_Reads\tUnmapped_Share");
+            for (int f = 0; f < files.Count; f++)
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                var file = new FileInfo(files[f]);
+                var message = "Aligning " + file.Name + " (" + (f + 1) + " of " + files.Count + ")…";
+                var percent = 10 + 65 * f / files.Count;
+                if (progress != null)
+                    progress.Report(new AlignmentProgress(percent, message, stage));
+                else
+                    LegacyProgress.Report(message, percent);
+
+                var indexName = Preferences.GetIndexShortName(file);
+                var referenceIndex = Preferences.GetIndexFrom_IndexFI(file);
+                var reads = 0;
+                var uniqueReads = new Dictionary<string, int>();
+                foreach (var record in ReadRecords(file.FullName))
+                {
+                    if (s.MaxSequences > 0 && reads >= s.MaxSequences)
+                        break;
+                    reads++;
+                    var read = record.Sequence.ToUpperInvariant();
+                    uniqueReads[read] = uniqueReads.GetValueOrDefault(read) + 1;
+                }
+
+                var failed = 0;
+                var mapped = 0.0;
+                var clock = Stopwatch.StartNew();
+                foreach (var (read, occurrences) in uniqueReads)
+                {
+                    cancellationToken.ThrowIfCancellationRequested();
+                    if (clock.Elapsed.TotalMinutes > minutesMaxPerFile)
+                        break;
+                    if (AlignRead(read, occurrences, indexName, referenceIndex, minReadsToTarget, allowMultipleMatches))
+                        mapped += occurrences;
+                    else
+                        failed += occurrences;
+                }
+
+                if (SourceStats.TryGetValue(indexName, out var stats))
+                {
+                    stats.Sequences += reads;
+                    stats.Sequences_Unique += uniqueReads.Count;
+                    stats.Sequences_Failed += failed;
+                    stats.Sequences_Mapped += mapped;
+                }
+                else
+                    SourceStats[indexName] = new SourceStats(referenceIndex, reads, uniqueReads.Count, failed) { Sequences_Mapped = mapped };
+                report.WriteLine(file.Name + "\t" + indexName + "\t" + reads + "\t" + uniqueReads.Count + "\t"
+                    + (reads == 0 ? 0 : (reads - mapped) / reads).ToString("0.000"));
+            }
+        }
+
+        /// <summary>
+        /// Counts the window hits of one unique read per reference Seq and credits its best target,
+        /// or every target tied at the best count when multiple matches are allowed. Returns false
+        /// when the best count is below minReadsToTarget.
+        /// </summary>
+        bool AlignRead(string read, int occurrences, string indexName, short referenceIndex, int minReadsToTarget, bool allowMultipleMatches)
+        {
+            var hits = new Dictionary<Seq, int>();
+            var representsAllCount = 0;
+            for (int i = 0; i + Reference.BitSize <= read.Length; i++)
+            {
+                if (!Reference.MainHash.TryGetValue(read.Substring(i, Reference.BitSize), out var seqs))
+                    continue;
+                foreach (var seq in seqs.Distinct())
+                {
+                    if (seq.RepresentsAll)
+                        representsAllCount++;
+                    else
+                        hits[seq] = hits.GetValueOrDefault(seq) + 1;
+                }
+            }
+            var best = hits.Count == 0 ? 0 : hits.Values.Max();
+            if (best < minReadsToTarget)
+                return false;
+
+            var targets = hits.Where(h => h.Value == best).Select(h => h.Key).ToList();
+            if (!allowMultipleMatches)
+                targets = targets.Take(1).ToList();
+            var result = new AlignResultsClass(indexName, occurrences, read, read.Length, representsAllCount, best);
+            foreach (var target in targets)
+            {
+                target.AddResults(referenceIndex, (double)occurrences / targets.Count, indexName);
+                result.TargetList.Add(target.Name);
+            }
+            AResultsManager.Add(result);
+            return true;
+        }
+
+        /// <summary>
+        /// Splits each sequencing file of the folder larger than megabytes into numbered parts of
+        /// whole records beside it. The original gets a leading '.', so it is not aligned twice.
+        /// </summary>
+        public void SplitLargeFiles(string folder, int megabytes)
+        {
+            foreach (var path in SequenceFiles(folder))
+            {
+                var file = new FileInfo(path);
+                if (file.Length <= megabytes * 1024L * 1024L)
+                    continue;
+                var stem = Path.Combine(file.DirectoryName, Path.GetFileNameWithoutExtension(file.Name));
+                var part = 0;
+                long written = long.MaxValue;
+                StreamWriter writer = null;
+                foreach (var record in ReadRecords(path))
+                {
+                    if (written > megabytes * 1024L * 1024L)
+                    {
+                        writer?.Close();
+                        writer = new StreamWriter(stem + "_" + ++part + file.Extension);
+                        written = 0;
+                    }
+                    var text = record.Quality == "" && record.Header.StartsWith(">")
+                        ? record.Header + "\n" + record.Sequence + "\n"
+                        : record.Header + "\n" + record.Sequence + "\n+\n" + record.Quality + "\n";
+                    writer.Write(text);
+                    written += text.Length;
+                }
+                writer?.Close();
+                file.MoveTo(Path.Combine(file.DirectoryName, "." + file.Name));
+            }
+        }
+
+        public void OnlyJoin(string folder)
         {
             throw new NotImplementedException();
         }
@@ -32,29 +248,21 @@ namespace Library_Aligner
             throw new NotImplementedException();
         }
 
-        public void AlignFolder(string folder, int minReadsToTarget, int minutesMaxPerFile, bool allowMultipleMatches, IProgress<AlignmentProgress>? progress = null, CancellationToken cancellationToken = default)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void SplitLargeFiles(string folder, int megabytes)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void OnlyJoin(string folder)
-        {
-            throw new NotImplementedException();
-        }
-
+        /// <summary>
+        /// Writes the mapped reads' rows (AlignResultsClass.ExportOld) under a header naming the
+        /// seven columns, then closes AResultsManager.
+        /// </summary>
         public void ExportResults(string fullName)
         {
-            throw new NotImplementedException();
+            AResultsManager.WriteTo(fullName, null);
         }
 
+        /// <summary>
+        /// The same rows with prefix as an extra first column.
+        /// </summary>
         public void ExportResults(string fullName, string prefix)
         {
-            throw new NotImplementedException();
+            AResultsManager.WriteTo(fullName, prefix);
         }
 
         public void ExportCuttingResults(string path, IProgress<AlignmentProgress>? progress, CancellationToken cancellationToken)
@@ -64,13 +272,37 @@ namespace Library_Aligner
     }
 
     /// <summary>
-    /// Holds the per-read result rows of a run. Placeholder until the engine issue writes it.
+    /// Holds the per-read result rows while a run aligns, and writes them out.
     /// </summary>
     public class AResultsManager
     {
+        public const string Header = "Index\tOccurrences\tSequence\tLength\tRepresentsAll\tBest_Hits\tTarget";
+
+        public List<AlignResultsClass> Results = new List<AlignResultsClass>();
+        StreamWriter Writer;
+
+        public void Add(AlignResultsClass result)
+        {
+            lock (Results)
+                Results.Add(result);
+        }
+
+        public void WriteTo(string fullName, string prefix)
+        {
+            Writer = new StreamWriter(fullName);
+            Writer.WriteLine(prefix == null ? Header : "Prefix\t" + Header);
+            foreach (var result in Results)
+                Writer.WriteLine(prefix == null ? result.ExportOld() : prefix + "\t" + result.ExportOld());
+            CloseFiles();
+        }
+
+        /// <summary>
+        /// Releases the open output, if any; a manager that wrote nothing leaves no file.
+        /// </summary>
         public void CloseFiles()
         {
-            throw new NotImplementedException();
+            Writer?.Close();
+            Writer = null;
         }
     }
 }

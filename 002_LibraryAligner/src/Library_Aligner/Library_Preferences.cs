@@ -102,10 +102,11 @@ namespace Library_Aligner
         }
         public string GetIndexShortName(System.IO.FileInfo FI)
         {
-            // Every call appends to UnMatched, including repeats. Only one leading '-' is removed.
+            // Each name is added to UnMatched once, however many files share it. Only one leading
+            // '-' is removed.
             string FileName = FI.Name.ToUpper().Replace("ALPHA-PLATE","").Replace("_001.FASTQ","").Replace(".FASTQ","").Replace("FACILITY_PLATE","").Replace("FACILITY-PLATE","").Replace("BETA-PLATE","").Replace("BETA_PLATE","").Replace(".ASSEMBLED","");
             if (FileName.StartsWith("-")) FileName = FileName.Substring(1);
-            UnMatched.Add(FileName);
+            if (!UnMatched.Contains(FileName)) UnMatched.Add(FileName);
             return FileName;
         }
 

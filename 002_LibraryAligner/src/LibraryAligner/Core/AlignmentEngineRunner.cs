@@ -20,14 +20,15 @@ internal sealed class AlignmentEngineRunner
         // finally pairs with this wait, so the wait must stay outside the try.
         await LegacyOperationRunner.Gate.WaitAsync(cancellationToken).ConfigureAwait(false);
         // The engine is pointed at a folder, so the single library file is copied into a fresh
-        // temp folder and that folder is given as the reference path.
+        // temp folder and that folder is given as the reference path. The copy is named .txt, the
+        // only files the engine imports.
         string stagingFolder = Directory.CreateTempSubdirectory("LibraryAligner-reference-").FullName;
 
         try
         {
             string stagedReferenceLibrary = Path.Combine(
                 stagingFolder,
-                Path.GetFileName(referenceLibraryFile));
+                Path.ChangeExtension(Path.GetFileName(referenceLibraryFile), ".txt"));
             File.Copy(referenceLibraryFile, stagedReferenceLibrary, overwrite: true);
 
             var store = CreateStore(stagingFolder, fastqFolder, options, cutting);
