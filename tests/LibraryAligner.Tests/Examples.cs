@@ -1,3 +1,6 @@
+// The engine keeps its settings in static fields, so tests that call it run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace LibraryAligner.Tests;
 
 /// <summary>Temporary folders for one test, with a copy of the shipped examples.</summary>
@@ -21,4 +24,10 @@ internal static class Examples
 
     public static void WriteFastq(string path, params string[] reads) =>
         File.WriteAllLines(path, reads.SelectMany((read, i) => new[] { $"@r{i}", read, "+", new string('I', read.Length) }));
+
+    public static string ReverseComplement(string read) =>
+        new(read.Reverse().Select(b => b switch { 'A' => 'T', 'C' => 'G', 'G' => 'C', 'T' => 'A', _ => b }).ToArray());
+
+    public static string RandomBases(Random random, int length) =>
+        new(Enumerable.Range(0, length).Select(_ => "ACGT"[random.Next(4)]).ToArray());
 }

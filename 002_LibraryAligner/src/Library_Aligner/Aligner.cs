@@ -111,6 +111,11 @@ namespace Library_Aligner
         public void AlignFolder(string folder, int minReadsToTarget, int minutesMaxPerFile, bool allowMultipleMatches, IProgress<AlignmentProgress>? progress = null, CancellationToken cancellationToken = default)
         {
             var files = SequenceFiles(folder);
+            if (s.AttemptJoin)
+            {
+                var mates = files.Where(IsR1WithMate).Select(Find_Cognate_Reads_File).ToHashSet();
+                files = files.Where(f => !mates.Contains(Path.GetFullPath(f))).ToList();
+            }
             var stage = s._SpecModeCutting ? AlignmentStage.Cutting : AlignmentStage.Counting;
             using var report = new StreamWriter(Path.Combine(folder, "Report.txt"));
             report.WriteLine("File\tIndex\tReads\tUnique_Reads\tUnmapped_Share");
@@ -129,7 +134,10 @@ namespace Library_Aligner
                 var referenceIndex = Preferences.GetIndexFrom_IndexFI(file);
                 var reads = 0;
                 var uniqueReads = new Dictionary<string, int>();
-                foreach (var record in ReadRecords(file.FullName))
+                var records = s.AttemptJoin && IsR1WithMate(file.FullName)
+                    ? JoinedRecords(file.FullName, Find_Cognate_Reads_File(file.FullName))
+                    : ReadRecords(file.FullName);
+                foreach (var record in records)
                 {
                     if (s.MaxSequences > 0 && reads >= s.MaxSequences)
                         break;
@@ -238,14 +246,125 @@ namespace Library_Aligner
             }
         }
 
-        public void OnlyJoin(string folder)
-        {
-            throw new NotImplementedException();
-        }
-
+        /// <summary>
+        /// The mate of an R1 file: the file beside it whose name has its last "_R1" turned into
+        /// "_R2". Returns "" when there is none.
+        /// </summary>
         public static string Find_Cognate_Reads_File(string path)
         {
-            throw new NotImplementedException();
+            var name = Path.GetFileName(path);
+            var at = name.LastIndexOf("_R1", StringComparison.Ordinal);
+            if (at < 0)
+                return "";
+            var mate = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), name.Substring(0, at) + "_R2" + name.Substring(at + 3));
+            return File.Exists(mate) ? mate : "";
+        }
+
+        static bool IsR1WithMate(string path) =>
+            (path.EndsWith(".fastq", StringComparison.OrdinalIgnoreCase) || path.EndsWith(".fq", StringComparison.OrdinalIgnoreCase))
+            && Path.GetFileName(path).Contains("_R1") && Find_Cognate_Reads_File(path) != "";
+
+        /// <summary>
+        /// Writes the joined records of every R1 FASTQ file of the folder that has a mate to
+        /// folder/JoinedRT&lt;JoinRevType&gt;/&lt;R1 file name&gt;, under the R1 headers.
+        /// </summary>
+        public void OnlyJoin(string folder)
+        {
+            var output = Path.Combine(folder, "JoinedRT" + s.JoinRevType);
+            foreach (var r1 in SequenceFiles(folder).Where(IsR1WithMate).ToList())
+            {
+                Directory.CreateDirectory(output);
+                JoinedPairs = Pairs = 0;
+                using (var writer = new StreamWriter(Path.Combine(output, Path.GetFileName(r1))))
+                    foreach (var record in JoinedRecords(r1, Find_Cognate_Reads_File(r1)))
+                        writer.Write(record.Header + "\n" + record.Sequence + "\n+\n" + record.Quality + "\n");
+                LegacyProgress.Report("Joined " + JoinedPairs + " of " + Pairs + " read pairs of " + Path.GetFileName(r1)
+                    + " (" + (Pairs == 0 ? 0 : 100.0 * JoinedPairs / Pairs).ToString("0.0") + "%).", 50);
+            }
+        }
+
+        /// <summary>
+        /// The pairs read, and of those the pairs whose overlap was found, by the last join.
+        /// </summary>
+        public int Pairs, JoinedPairs;
+
+        /// <summary>
+        /// The records of an R1 file joined with its mate's records at the same position.
+        /// </summary>
+        public IEnumerable<(string Header, string Sequence, string Quality)> JoinedRecords(string r1, string r2)
+        {
+            using var mates = ReadRecords(r2).GetEnumerator();
+            foreach (var record in ReadRecords(r1))
+            {
+                if (!mates.MoveNext())
+                    yield break;
+                var (sequence, quality) = JoinPair(record.Sequence, record.Quality, mates.Current.Sequence, mates.Current.Quality);
+                yield return (record.Header, sequence, quality);
+            }
+        }
+
+        /// <summary>
+        /// Joins one read pair. JoinRevType 0 and 2 keep R1 and reverse-complement R2, 1 and 3 the
+        /// other way round; 2 and 3 reverse-complement the joined read. The overlap is fixed by the
+        /// first seed of the kept read found in the other; where both reads cover a position the
+        /// base with the higher quality is taken.
+        /// </summary>
+        public (string Sequence, string Quality) JoinPair(string read1, string quality1, string read2, string quality2)
+        {
+            Pairs++;
+            bool keepR1 = s.JoinRevType == 0 || s.JoinRevType == 2;
+            string kept = keepR1 ? read1 : read2, keptQ = keepR1 ? quality1 : quality2;
+            string other = SeqHelper.ReverseComplement(keepR1 ? read2 : read1);
+            string otherQ = Reverse(keepR1 ? quality2 : quality1);
+
+            int? offset = null;
+            for (int start = s.Join_RegionSearchStart; offset == null && start < s.Join_RegionSearch && start < kept.Length; start += s.Join_RegionSearchStep)
+                for (int length = s.Join_AttemptMatch_Longest; offset == null && length >= s.Join_AttemptMatch_Shortest; length -= s.Join_AttemptMatch_Step)
+                {
+                    if (start + length > kept.Length)
+                        continue;
+                    var at = other.IndexOf(kept.Substring(start, length), StringComparison.Ordinal);
+                    if (at >= 0)
+                        offset = start - at;
+                }
+
+            string sequence, quality;
+            if (offset is int o)
+            {
+                JoinedPairs++;
+                var joined = new System.Text.StringBuilder();
+                var joinedQ = new System.Text.StringBuilder();
+                for (int p = Math.Min(0, o); p < Math.Max(kept.Length, o + other.Length); p++)
+                {
+                    bool inKept = p >= 0 && p < kept.Length, inOther = p >= o && p < o + other.Length;
+                    bool useKept = inKept && (!inOther || keptQ[p] >= otherQ[p - o]);
+                    joined.Append(useKept ? kept[p] : other[p - o]);
+                    joinedQ.Append(useKept ? keptQ[p] : otherQ[p - o]);
+                }
+                sequence = joined.ToString();
+                quality = joinedQ.ToString();
+            }
+            else if (s.FailedJoin_UseBestRead)
+            {
+                bool keptBest = keptQ.Sum(c => (int)c) >= otherQ.Sum(c => (int)c);
+                sequence = keptBest ? kept : other;
+                quality = keptBest ? keptQ : otherQ;
+            }
+            else
+            {
+                sequence = kept + "NNN" + other;
+                quality = keptQ + "!!!" + otherQ;
+            }
+            if (s.JoinRevType >= 2)
+                return (SeqHelper.ReverseComplement(sequence), Reverse(quality));
+            return (sequence, quality);
+        }
+
+        static string Reverse(string text)
+        {
+            var characters = text.ToCharArray();
+            Array.Reverse(characters);
+            return new string(characters);
         }
 
         /// <summary>
