@@ -146,6 +146,9 @@ namespace Library_Aligner
                     uniqueReads[read] = uniqueReads.GetValueOrDefault(read) + 1;
                 }
 
+                if (s._SpecModeCutting)
+                    CuttingReads.Add(uniqueReads);
+
                 var failed = 0;
                 var mapped = 0.0;
                 var clock = Stopwatch.StartNew();
@@ -384,9 +387,103 @@ namespace Library_Aligner
             AResultsManager.WriteTo(fullName, prefix);
         }
 
+        /// <summary>
+        /// Each file's unique reads with their counts, kept only while aligning in cutting mode.
+        /// </summary>
+        public List<Dictionary<string, int>> CuttingReads = new List<Dictionary<string, int>>();
+
+        /// <summary>
+        /// Sorts the reads of every reference guide G into intact (the read holds G), in-frame and
+        /// out-of-frame changes near the cut site three bases before G's 3' end, and
+        /// non-informative reads. A read holding G's first ten bases A but not G is measured
+        /// against the wild type W, the most common intact read: the shift of the ten bases of W
+        /// that start five bases past the cut site, relative to A, is the change. Reads are taken
+        /// in G's orientation. Writes the table to path and sets Store._SpecModeCuttingData and
+        /// the current store's _SpecModeCuttingText.
+        /// </summary>
         public void ExportCuttingResults(string path, IProgress<AlignmentProgress>? progress, CancellationToken cancellationToken)
         {
-            throw new NotImplementedException();
+            var reads = new Dictionary<string, int>();
+            foreach (var file in CuttingReads)
+                foreach (var (read, count) in file)
+                    reads[read] = reads.GetValueOrDefault(read) + count;
+
+            var data = new Dictionary<string, Dictionary<string, object>>();
+            var table = new System.Text.StringBuilder("Name\tGuide\tTotal\tIntact\tInFrame\tOutOfFrame\tNonInformative\tNearby\n");
+            for (int g = 0; g < RefSeqs.List.Count; g++)
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                var message = "Classifying cutting outcomes of " + RefSeqs.List[g].Name + "…";
+                if (progress != null)
+                    progress.Report(new AlignmentProgress(75 + 5 * g / RefSeqs.List.Count, message, AlignmentStage.Cutting));
+                else
+                    LegacyProgress.Report(message, 75 + 5 * g / RefSeqs.List.Count);
+
+                var guide = RefSeqs.List[g].OriginalSeq;
+                var start = guide.Substring(0, Math.Min(10, guide.Length));
+                var startReverse = SeqHelper.ReverseComplement(start);
+                var intact = new Dictionary<string, int>();
+                var changed = new Dictionary<string, int>();
+                foreach (var (raw, count) in reads)
+                {
+                    var read = raw;
+                    if (!read.Contains(guide) && !read.Contains(start) && read.Contains(startReverse))
+                        read = SeqHelper.ReverseComplement(read);
+                    var kind = read.Contains(guide) ? intact : read.Contains(start) ? changed : null;
+                    if (kind != null)
+                        kind[read] = kind.GetValueOrDefault(read) + count;
+                }
+
+                int intactReads = intact.Values.Sum(), inFrame = 0, outFrame = 0, rest = 0;
+                var wildType = intact.OrderByDescending(r => r.Value).ThenBy(r => r.Key, StringComparer.Ordinal).Select(r => r.Key).FirstOrDefault();
+                foreach (var (read, count) in changed)
+                {
+                    var change = wildType == null ? 0 : FrameChange(wildType, read, guide, start);
+                    if (change == 0)
+                        rest += count;
+                    else if (change % 3 == 0)
+                        inFrame += count;
+                    else
+                        outFrame += count;
+                }
+
+                var total = intactReads + inFrame + outFrame + rest;
+                if (total == 0)
+                    continue;
+                double informative = Math.Max(1, intactReads + inFrame + outFrame);
+                var values = new Dictionary<string, object>
+                {
+                    ["intact"] = intactReads / informative,
+                    ["inframe"] = inFrame / informative,
+                    ["outframe"] = outFrame / informative,
+                    ["rest"] = (double)rest / total,
+                    ["_grna"] = guide,
+                    ["_total"] = total,
+                    ["_nearby"] = inFrame + outFrame
+                };
+                data[RefSeqs.List[g].Name] = values;
+                table.AppendLine(string.Join("\t", RefSeqs.List[g].Name, guide, total, values["intact"], values["inframe"], values["outframe"], values["rest"], values["_nearby"]));
+            }
+            File.WriteAllText(path, table.ToString());
+            Store._SpecModeCuttingData = data;
+            s._SpecModeCuttingText = table.ToString();
+        }
+
+        /// <summary>
+        /// The change in distance from A to R between the read and the wild type, where R is the
+        /// ten bases of W starting five bases past the cut site (W's last ten where W ends sooner).
+        /// 0 when R is not found after A in the read.
+        /// </summary>
+        static int FrameChange(string wildType, string read, string guide, string start)
+        {
+            var cut = wildType.IndexOf(guide, StringComparison.Ordinal) + guide.Length - 3;
+            var wildR = Math.Max(0, Math.Min(cut + 5, wildType.Length - 10));
+            var r = wildType.Substring(wildR, Math.Min(10, wildType.Length - wildR));
+            var readA = read.IndexOf(start, StringComparison.Ordinal);
+            var readR = read.IndexOf(r, readA + start.Length, StringComparison.Ordinal);
+            if (readR < 0)
+                return 0;
+            return (readR - readA) - (wildR - wildType.IndexOf(start, StringComparison.Ordinal));
         }
     }
 
