@@ -91,14 +91,121 @@ namespace Library_Aligner
                 writer.WriteLine(Path.GetFileName(file) + "\t" + index + "\t" + umi + "\t" + occurrences);
         }
 
+        /// <summary>
+        /// Sorts the FASTQ reads of source and its subfolders (but not of output) by the barcodes
+        /// of source's .txt files: a read goes to the barcode found in it or in its reverse
+        /// complement with the fewest mismatched bases, at most mismatches, the first barcode
+        /// listed winning a tie. Its record is appended to output/&lt;barcode name&gt;.fastq, and
+        /// output/demux_track.txt counts the reads of each barcode and the unmatched ones.
+        /// </summary>
         public static void Start_Demux(string source, string output, int mismatches)
         {
-            throw new NotImplementedException();
+            var barcodes = new Seq_List();
+            var error = barcodes.ImportAllFilesInFolder(source);
+            if (error != "")
+            {
+                Library_Aligner.Message(error, false, false);
+                return;
+            }
+            var outputPrefix = Path.TrimEndingDirectorySeparator(Path.GetFullPath(output)) + Path.DirectorySeparatorChar;
+            var files = Aligner.SequenceFiles(source)
+                .Where(f => f.EndsWith(".fastq", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".fq", StringComparison.OrdinalIgnoreCase))
+                .Where(f => !Path.GetFullPath(f).StartsWith(outputPrefix, StringComparison.Ordinal))
+                .ToList();
+            var counts = new int[barcodes.List.Count];
+            var unmatched = 0;
+            var writers = new Dictionary<int, StreamWriter>();
+            try
+            {
+                for (int f = 0; f < files.Count; f++)
+                {
+                    LibraryAligner.Core.LegacyProgress.Report("Demultiplexing " + Path.GetFileName(files[f]) + "…", 10 + 85 * f / files.Count);
+                    foreach (var record in Aligner.ReadRecords(files[f]))
+                    {
+                        var read = record.Sequence.ToUpperInvariant();
+                        var reverse = SeqHelper.ReverseComplement(read);
+                        int best = -1, bestMismatches = mismatches + 1;
+                        for (int b = 0; b < barcodes.List.Count; b++)
+                        {
+                            var found = Math.Min(FewestMismatches(read, barcodes.List[b].OriginalSeq), FewestMismatches(reverse, barcodes.List[b].OriginalSeq));
+                            if (found < bestMismatches)
+                            {
+                                best = b;
+                                bestMismatches = found;
+                            }
+                        }
+                        if (best < 0)
+                        {
+                            unmatched++;
+                            continue;
+                        }
+                        counts[best]++;
+                        if (!writers.TryGetValue(best, out var writer))
+                            writers[best] = writer = new StreamWriter(Path.Combine(output, barcodes.List[best].Name + ".fastq"), true);
+                        writer.Write(record.Header + "\n" + record.Sequence + "\n+\n" + record.Quality + "\n");
+                    }
+                }
+            }
+            finally
+            {
+                foreach (var writer in writers.Values)
+                    writer.Close();
+            }
+            using var track = new StreamWriter(Path.Combine(output, "demux_track.txt"));
+            for (int b = 0; b < barcodes.List.Count; b++)
+                track.WriteLine(barcodes.List[b].Name + "\t" + counts[b]);
+            track.WriteLine("Unmatched\t" + unmatched);
         }
 
+        /// <summary>
+        /// The fewest mismatched bases of the barcode over every place it fits in the read.
+        /// </summary>
+        static int FewestMismatches(string read, string barcode)
+        {
+            var fewest = int.MaxValue;
+            for (int start = 0; start + barcode.Length <= read.Length && fewest > 0; start++)
+            {
+                var found = 0;
+                for (int i = 0; i < barcode.Length && found < fewest; i++)
+                    if (read[start + i] != barcode[i])
+                        found++;
+                fewest = Math.Min(fewest, found);
+            }
+            return fewest;
+        }
+
+        /// <summary>
+        /// Amino-acid windows looked up in the reference index, and how many of a sequence's
+        /// windows must hit a protein for the sequence to be credited to it.
+        /// </summary>
+        public const int ProteinPieceSize = 5;
+        public const int ProteinMinWindowHits = 3;
+
+        /// <summary>
+        /// Aligns the FASTA / FASTQ sequences of sequenceFolder against the protein libraries
+        /// (.txt, name and amino-acid sequence) of referenceFolder. Writes res_1f.txt in
+        /// referenceFolder, ref_w_res.txt in sequenceFolder and the table of every input sequence
+        /// beside sequenceFolder.
+        /// </summary>
         public static void Start_Protein_Aligner(string referenceFolder, string sequenceFolder)
         {
-            throw new NotImplementedException();
+            var lib = new Library_Preference();
+            var refSeqs = new Seq_List();
+            refSeqs.Schema.AddUnique();
+            var error = refSeqs.ImportAllFilesInFolder(referenceFolder, lib);
+            if (error != "" || refSeqs.List.Count == 0)
+            {
+                Library_Aligner.Message(error != "" ? error : "Didn't find any protein sequences in the reference folder.", false, false);
+                return;
+            }
+            var aligner = new Aligner(refSeqs, ProteinPieceSize, referenceFolder, Library_Aligner.S)
+            {
+                Preferences = lib,
+                SeqTableExport = Path.TrimEndingDirectorySeparator(Path.GetFullPath(sequenceFolder)) + "_SeqTableExport.txt"
+            };
+            aligner.AlignFolder(sequenceFolder, ProteinMinWindowHits, Library_Aligner.S.MinutesMaxPerIndex, true);
+            aligner.ExportResults(Path.Combine(referenceFolder, "res_1f.txt"));
+            refSeqs.Export_RefWithResults(aligner, Path.Combine(sequenceFolder, "ref_w_res.txt"), lib);
         }
 
         public static void Start_STARS_Analysis(string resultsFile, string referenceIndex, string sampleBefore, string sampleAfter)

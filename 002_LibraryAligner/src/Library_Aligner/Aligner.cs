@@ -24,6 +24,12 @@ namespace Library_Aligner
         public Dictionary<string, SourceStats> SourceStats;
         public AResultsManager AResultsManager;
 
+        /// <summary>
+        /// When set, AlignFolder also writes every input sequence here: file name, record header,
+        /// sequence.
+        /// </summary>
+        public string SeqTableExport = "";
+
         Ref_Index Reference;
         Seq_List RefSeqs;
         string Folder;
@@ -118,6 +124,7 @@ namespace Library_Aligner
             }
             var stage = s._SpecModeCutting ? AlignmentStage.Cutting : AlignmentStage.Counting;
             using var report = new StreamWriter(Path.Combine(folder, "Report.txt"));
+            using var seqTable = SeqTableExport == "" ? null : new StreamWriter(SeqTableExport);
             report.WriteLine("File\tIndex\tReads\tUnique_Reads\tUnmapped_Share");
             for (int f = 0; f < files.Count; f++)
             {
@@ -142,6 +149,7 @@ namespace Library_Aligner
                     if (s.MaxSequences > 0 && reads >= s.MaxSequences)
                         break;
                     reads++;
+                    seqTable?.WriteLine(file.Name + "\t" + record.Header + "\t" + record.Sequence);
                     var read = record.Sequence.ToUpperInvariant();
                     uniqueReads[read] = uniqueReads.GetValueOrDefault(read) + 1;
                 }

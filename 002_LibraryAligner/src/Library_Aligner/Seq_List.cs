@@ -73,6 +73,7 @@ namespace Library_Aligner
             // This line is not discarded; it goes through the loop and is dropped only by the
             // header tests below.
             var line = sr.ReadLine();   // read the header line
+            var isFirstLine = true;
             var goOn = true;
             // seqIndex carries over between rows: a name without "_" gets the last index parsed,
             // or 0 before any, not fileRefInt.
@@ -108,9 +109,10 @@ namespace Library_Aligner
                     var seqInfo = line.Split(delim, StringSplitOptions.None);
                     if (seqInfo.Length >= 2 && seqInfo[0].Trim() != "")
                     {
-                        // Any upper-case S or E in the second column marks the row as a header, so
-                        // a sequence containing either letter is skipped too.
-                        if (seqInfo[1].Contains("S") || seqInfo[1].Contains("E"))
+                        // On the file's first line only, an upper-case S or E in the second column
+                        // marks the row as a header; later rows are sequences, so protein
+                        // sequences holding S or E are kept.
+                        if (isFirstLine && (seqInfo[1].Contains("S") || seqInfo[1].Contains("E")))
                         {
                             // header line
                         }
@@ -127,6 +129,7 @@ namespace Library_Aligner
                             AddSeq(seqInfo[0], seqInfo[1].ToUpper(), seqIndex, seqInfo, LibraryName);
                         }
                     }
+                    isFirstLine = false;
                     if (!sr.EndOfStream)
                         line = sr.ReadLine();
                     else
