@@ -208,9 +208,62 @@ namespace Library_Aligner
             refSeqs.Export_RefWithResults(aligner, Path.Combine(sequenceFolder, "ref_w_res.txt"), lib);
         }
 
+        /// <summary>
+        /// Ranks the genes of a pooled screen by STARS. The rows of referenceIndex (column 1) are
+        /// the guides (column 2, the gene being the name before its last '_'); the samples are the
+        /// columns from 8 on, named in the header. Each sample's reads are normalized as
+        /// log2(1 + 1,000,000 x reads / sample total), a guide's score is after minus before, and
+        /// guides are ranked most depleted first, overall (r of N) and within their gene (k of n).
+        /// A guide's probability is P(X >= k) for X ~ Binomial(n, r / N); a gene's STARS score is
+        /// -log10 of its guides' smallest probability. Writes resultsFile + "STARS.txt".
+        /// </summary>
         public static void Start_STARS_Analysis(string resultsFile, string referenceIndex, string sampleBefore, string sampleAfter)
         {
-            throw new NotImplementedException();
+            var lines = File.ReadAllLines(resultsFile);
+            var header = lines[0].Split('\t');
+            int beforeColumn = Array.IndexOf(header, sampleBefore, 7), afterColumn = Array.IndexOf(header, sampleAfter, 7);
+            double Reads(string[] fields, int column) =>
+                column < fields.Length && double.TryParse(fields[column], out var reads) ? reads : 0;
+            var guides = lines.Skip(1).Select(l => l.Split('\t')).Where(f => f[0] == referenceIndex)
+                .Select(f => (Gene: f[1].Contains('_') ? f[1].Substring(0, f[1].LastIndexOf('_')) : f[1], Guide: f[1],
+                    Before: Reads(f, beforeColumn), After: Reads(f, afterColumn)))
+                .ToList();
+            double beforeTotal = guides.Sum(g => g.Before), afterTotal = guides.Sum(g => g.After);
+            double Normalized(double reads, double total) => total <= 0 ? 0 : Math.Log2(1 + 1000000 * reads / total);
+
+            var ranked = guides.Select(g => (g.Gene, g.Guide, g.Before, g.After,
+                    Score: Normalized(g.After, afterTotal) - Normalized(g.Before, beforeTotal)))
+                .OrderBy(g => g.Score).ToList();
+            var rows = ranked.Select((g, i) =>
+            {
+                var gene = ranked.Where(o => o.Gene == g.Gene).ToList();
+                var rankInGene = gene.IndexOf(g) + 1;
+                return (Guide: g, Rank: i + 1, RankInGene: rankInGene,
+                    Probability: BinomialAtLeast(rankInGene, gene.Count, (i + 1.0) / ranked.Count));
+            }).ToList();
+            var geneScores = rows.GroupBy(r => r.Guide.Gene).ToDictionary(g => g.Key, g => -Math.Log10(g.Min(r => r.Probability)));
+
+            using var writer = new StreamWriter(resultsFile + "STARS.txt");
+            writer.WriteLine("Gene\tGuide\t" + sampleBefore + "\t" + sampleAfter + "\tScore\tRank\tRank_In_Gene\tProbability\tGene_STARS_Score");
+            foreach (var r in rows.OrderByDescending(r => geneScores[r.Guide.Gene]).ThenBy(r => r.Guide.Gene, StringComparer.Ordinal).ThenBy(r => r.RankInGene))
+                writer.WriteLine(string.Join("\t", r.Guide.Gene, r.Guide.Guide, r.Guide.Before, r.Guide.After, r.Guide.Score,
+                    r.Rank, r.RankInGene, r.Probability, geneScores[r.Guide.Gene]));
+        }
+
+        /// <summary>
+        /// P(X >= k) for X ~ Binomial(n, p).
+        /// </summary>
+        static double BinomialAtLeast(int k, int n, double p)
+        {
+            double sum = 0, choose = 1;
+            for (int j = 0; j <= n; j++)
+            {
+                if (j > 0)
+                    choose = choose * (n - j + 1) / j;
+                if (j >= k)
+                    sum += choose * Math.Pow(p, j) * Math.Pow(1 - p, n - j);
+            }
+            return Math.Min(1, sum);
         }
     }
 }
