@@ -143,6 +143,24 @@ public class ViewModelTests
         Assert.Equal("2 sequencing file(s)", viewModel.FastqStatus);
     }
 
+    [Fact]
+    public async Task CancelStopsTheRunningJobAndKeepsThePreviousResults()
+    {
+        var viewModel = new MainWindowViewModel(Examples.Copy());
+        await viewModel.LoadCountsExampleAsync();
+        await viewModel.RunCheckRepAsync();
+        var previous = viewModel.ResultFiles.ToArray();
+
+        var counts = viewModel.RunCountsAsync();
+        Assert.True(viewModel.CanCancel);
+        viewModel.Cancel();
+        await counts;
+
+        Assert.Contains("Operation cancelled.", viewModel.ActivityLog);
+        Assert.Equal(previous, viewModel.ResultFiles);
+        Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(viewModel.FastqFolderPath)!, "FastQ", "ref_long.txt")));
+    }
+
     private static byte[] Gzip(string text)
     {
         var memory = new MemoryStream();
