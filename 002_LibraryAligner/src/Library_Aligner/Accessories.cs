@@ -142,7 +142,7 @@ namespace Library_Aligner
                         counts[best]++;
                         if (!writers.TryGetValue(best, out var writer))
                             writers[best] = writer = new StreamWriter(Path.Combine(output, barcodes.List[best].Name + ".fastq"), true);
-                        writer.Write(record.Header + "\n" + record.Sequence + "\n+\n" + record.Quality + "\n");
+                        writer.Write(Aligner.RecordText(record));
                     }
                 }
             }

@@ -114,6 +114,14 @@ namespace Library_Aligner
             }
         }
 
+        /// <summary>
+        /// A record as ReadRecords read it: FASTA for a '>' header, otherwise FASTQ.
+        /// </summary>
+        public static string RecordText((string Header, string Sequence, string Quality) record) =>
+            record.Header.StartsWith(">")
+                ? record.Header + "\n" + record.Sequence + "\n"
+                : record.Header + "\n" + record.Sequence + "\n+\n" + record.Quality + "\n";
+
         public void AlignFolder(string folder, int minReadsToTarget, int minutesMaxPerFile, bool allowMultipleMatches, IProgress<AlignmentProgress>? progress = null, CancellationToken cancellationToken = default)
         {
             var files = SequenceFiles(folder);
@@ -132,10 +140,7 @@ namespace Library_Aligner
                 var file = new FileInfo(files[f]);
                 var message = "Aligning " + file.Name + " (" + (f + 1) + " of " + files.Count + ")…";
                 var percent = 10 + 65 * f / files.Count;
-                if (progress != null)
-                    progress.Report(new AlignmentProgress(percent, message, stage));
-                else
-                    LegacyProgress.Report(message, percent);
+                Report(progress, message, percent, stage);
 
                 var indexName = Preferences.GetIndexShortName(file);
                 var referenceIndex = Preferences.GetIndexFrom_IndexFI(file);
@@ -183,6 +188,17 @@ namespace Library_Aligner
                 report.WriteLine(file.Name + "\t" + indexName + "\t" + reads + "\t" + uniqueReads.Count + "\t"
                     + (reads == 0 ? 0 : (reads - mapped) / reads).ToString("0.000"));
             }
+        }
+
+        /// <summary>
+        /// Reports to the given progress, or else to the ambient LegacyProgress scope.
+        /// </summary>
+        static void Report(IProgress<AlignmentProgress>? progress, string message, int percent, AlignmentStage stage)
+        {
+            if (progress != null)
+                progress.Report(new AlignmentProgress(percent, message, stage));
+            else
+                LegacyProgress.Report(message, percent);
         }
 
         /// <summary>
@@ -246,9 +262,7 @@ namespace Library_Aligner
                         writer = new StreamWriter(stem + "_" + ++part + file.Extension);
                         written = 0;
                     }
-                    var text = record.Quality == "" && record.Header.StartsWith(">")
-                        ? record.Header + "\n" + record.Sequence + "\n"
-                        : record.Header + "\n" + record.Sequence + "\n+\n" + record.Quality + "\n";
+                    var text = RecordText(record);
                     writer.Write(text);
                     written += text.Length;
                 }
@@ -288,7 +302,7 @@ namespace Library_Aligner
                 JoinedPairs = Pairs = 0;
                 using (var writer = new StreamWriter(Path.Combine(output, Path.GetFileName(r1))))
                     foreach (var record in JoinedRecords(r1, Find_Cognate_Reads_File(r1)))
-                        writer.Write(record.Header + "\n" + record.Sequence + "\n+\n" + record.Quality + "\n");
+                        writer.Write(RecordText(record));
                 LegacyProgress.Report("Joined " + JoinedPairs + " of " + Pairs + " read pairs of " + Path.GetFileName(r1)
                     + " (" + (Pairs == 0 ? 0 : 100.0 * JoinedPairs / Pairs).ToString("0.0") + "%).", 50);
             }
@@ -422,10 +436,7 @@ namespace Library_Aligner
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 var message = "Classifying cutting outcomes of " + RefSeqs.List[g].Name + "…";
-                if (progress != null)
-                    progress.Report(new AlignmentProgress(75 + 5 * g / RefSeqs.List.Count, message, AlignmentStage.Cutting));
-                else
-                    LegacyProgress.Report(message, 75 + 5 * g / RefSeqs.List.Count);
+                Report(progress, message, 75 + 5 * g / RefSeqs.List.Count, AlignmentStage.Cutting);
 
                 var guide = RefSeqs.List[g].OriginalSeq;
                 var start = guide.Substring(0, Math.Min(10, guide.Length));
@@ -507,8 +518,7 @@ namespace Library_Aligner
 
         public void Add(AlignResultsClass result)
         {
-            lock (Results)
-                Results.Add(result);
+            Results.Add(result);
         }
 
         public void WriteTo(string fullName, string prefix)
