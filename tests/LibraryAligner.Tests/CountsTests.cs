@@ -99,6 +99,24 @@ public class CountsTests
     }
 
     [Fact]
+    public async Task ReferencesLongerThanThePieceSizeAreCounted()
+    {
+        string[] refs = ["GACCTAGTCAAGTCGCATTGACTAGG", "TTAGCCGATCGTAACGGTCAGTCTGG", "CAGTTCGAACTGGCATAGCTTACCGG"];
+        var folder = Examples.NewFolder();
+        var library = Path.Combine(folder, "lib.tsv");
+        File.WriteAllText(library, "rName\tSequence\n" + string.Join("", refs.Select((r, i) => $"L_{i}\t{r}\n")));
+        var fastq = Path.Combine(folder, "reads");
+        Directory.CreateDirectory(fastq);
+        Examples.WriteFastq(Path.Combine(fastq, "S1.fastq"), [.. new[] { 0, 0, 0, 1, 1, 2 }.Select(i => "TTGTGGAAAGGACGAAACACCG" + refs[i] + "GTTTTAGAGCTAGAAATAGCAAGT")]);
+
+        var result = await new CountsService().RunAsync(new CountsRequest(library, fastq));
+
+        Assert.True(result.Succeeded, result.Summary);
+        var reads = ReadRefLong(Path.Combine(fastq, "ref_long.txt"));
+        Assert.Equal([3.0, 2.0, 1.0], new[] { "L_0", "L_1", "L_2" }.Select(name => reads[(name, "S1")]));
+    }
+
+    [Fact]
     public async Task FailedReadsGetNoRowTiesShareTheirReadsAndRepeatedIndexesPool()
     {
         const string a = "ACGTTGCAACGGTACCTTGA", b = "TTGACCGTAAGCTAGGCATC", junk = "GGGGGGGGGGCCCCCCCCCCAAAAAAAAAA";

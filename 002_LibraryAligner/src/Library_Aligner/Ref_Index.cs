@@ -56,9 +56,9 @@ namespace Library_Aligner
 
         public void BreakAdd(string seq, int BitSize, List<Seq> SeqSource)
         {
-            // Window starts run from 0 to Length - BitSize - 1, so length 10 with BitSize 4 gives
-            // 6 windows. A piece no longer than BitSize gives one window, the whole piece.
-            for (int i = 0; i < Math.Max(seq.Length - BitSize, 1); i++)
+            // Window starts run from 0 to Length - BitSize, so length 10 with BitSize 4 gives
+            // 7 windows. A piece no longer than BitSize gives one window, the whole piece.
+            for (int i = 0; i < Math.Max(seq.Length - BitSize + 1, 1); i++)
                 Add(seq.Substring(i, Math.Min(BitSize, seq.Length)), SeqSource);
         }
 
