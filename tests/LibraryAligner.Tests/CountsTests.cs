@@ -96,6 +96,46 @@ public class CountsTests
         foreach (var name in new[] { "ref_long.txt", "ref_f.txt", "res_f.txt" })
             Assert.True(File.Exists(Path.Combine(store.PathFastQToSearch, name)), name);
         Assert.Equal(12, ReadRefLong(Path.Combine(store.PathFastQToSearch, "ref_long.txt"))[("KRAS_1", "PLASMID")]);
+
+        var messages = new List<string>();
+        Library_Aligner.Library_Aligner.Start_Library_Aligner("", new SyncProgress(p => messages.Add(p.Message)));
+        Assert.Contains("Couldn't find the folder where the sequences are supposed to be.", messages);
+
+        // With two libraries, a read file is credited to the one whose file name its own name holds.
+        var folder = Examples.NewFolder();
+        store.PathReferenceList = Path.Combine(folder, "refs");
+        store.PathFastQToSearch = Path.Combine(folder, "reads");
+        Directory.CreateDirectory(store.PathReferenceList);
+        Directory.CreateDirectory(store.PathFastQToSearch);
+        File.WriteAllText(Path.Combine(store.PathReferenceList, "liba.txt"), "rName\tSequence\nA_1\tACGTTGCAACGGTACCTTGA\n");
+        File.WriteAllText(Path.Combine(store.PathReferenceList, "libb.txt"), "rName\tSequence\nB_1\tTTGACCGTAAGCTAGGCATC\n");
+        Examples.WriteFastq(Path.Combine(store.PathFastQToSearch, "liba_S1.fastq"), "ACGTTGCAACGGTACCTTGA");
+        store.Save(settings);
+
+        Library_Aligner.Library_Aligner.Start_Library_Aligner(settings);
+
+        var row = File.ReadAllLines(Path.Combine(store.PathFastQToSearch, "ref_f.txt")).Select(l => l.Split('\t')).First(f => f[1] == "A_1");
+        Assert.Equal("1", row[2]);
+    }
+
+    [Fact]
+    public void SchemaPartsAndAlignedResultsStayInsideTheirSequence()
+    {
+        var schema = new Seq_Schema();
+        schema.AddUnique();
+        schema.AddStatic("AC");
+        schema.AddUnique();
+        schema.AddStatic("GT");
+        schema.AddUnique();
+        var pieces = new Seq_Piece();
+
+        new Seq("GTAAACCCGTTT", schema, pieces, 0);
+
+        Assert.Equal(["GTAA", "AC", "C", "GT", "T"], Enumerable.Range(0, pieces.Count).Select(i => pieces[i]));
+
+        AlignResultsClass.Global_SpaceBeforeTargetSeq = -1;
+        Assert.Equal(new string(' ', 60) + "ACGT", new AlignResultsClass("S1", 1, "ACGT", 4, 0, 1).AlignedSequence());
+        Assert.Equal("", new AlignResultsClass("S1", 1, "ACGT", 4, 0, 1) { Location = 100 }.AlignedSequence());
     }
 
     [Fact]

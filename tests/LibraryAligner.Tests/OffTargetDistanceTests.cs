@@ -60,6 +60,12 @@ public class OffTargetDistanceTests
         var best = rows.Skip(1).Select(r => r.Split('\t')).MaxBy(f => double.Parse(f[3]))!;
         Assert.Equal([near, Mutate(near, 20)], best[..2]);
 
+        // The pair seeds the cluster, and each other sequence keeps its combined distance to it.
+        var matrix = new Library_Aligner.DistanceMatrix();
+        matrix.Calculate_SeqDistances([.. sequences], 3, 4);
+        Assert.True(matrix.Heirachy.BigDistanceHash.ContainsKey(sequences[2]));
+        Assert.True(matrix.Heirachy.BigDistanceHash.ContainsKey(sequences[3]));
+
         File.WriteAllLines(list, [near, near.ToLowerInvariant()]);
         var one = await new DistanceClusteringService().RunAsync(new DistanceClusteringRequest(list));
         Assert.Equal("At least two unique sequences are required for distance clustering.", one.Summary);

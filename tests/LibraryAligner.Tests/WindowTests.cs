@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
@@ -6,6 +7,7 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using LibraryAligner.App;
+using LibraryAligner.Core;
 
 [assembly: AvaloniaTestApplication(typeof(LibraryAligner.Tests.HeadlessApp))]
 
@@ -60,6 +62,19 @@ public class ViewModelTests
         Assert.Equal("The FASTQ folder does not exist.", viewModel.FastqStatus);
         Assert.Equal("The count table file does not exist.", viewModel.CountTableStatus);
         Assert.False(viewModel.CanRunCounts || viewModel.CanRunCheckRep);
+
+        var commaDecimals = Path.Combine(Examples.NewFolder(), "comma.txt");
+        File.WriteAllText(commaDecimals, "rSubPool\trName\tIndex\tReads\nP\tg1\tS1\t2,5\nP\tg2\tS1\t7,5\n");
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(10, CountTable.Load(commaDecimals).TotalReadsByIndex["S1"]);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -84,6 +99,18 @@ public class ViewModelTests
         Assert.Equal("kept", File.ReadAllText(Path.Combine(destination, "ExampleCountTable_Contamination.png")));
         Assert.True(File.Exists(Path.Combine(destination, "ExampleCountTable_Contamination_2.png")));
         Assert.Equal(4, Directory.GetFiles(destination).Length);
+
+        var workingDirectory = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = destination;
+        try
+        {
+            CheckRepPlotRenderer.RenderContamination(CountTable.Load(Path.Combine(examples, "CountTable", "ExampleCountTable.txt")), "bare.png");
+        }
+        finally
+        {
+            Environment.CurrentDirectory = workingDirectory;
+        }
+        Assert.True(File.Exists(Path.Combine(destination, "bare.png")));
     }
 
     [Fact]
@@ -119,8 +146,9 @@ public class ViewModelTests
                 var context = await server.GetContextAsync();
                 var body = context.Request.Url!.AbsolutePath switch
                 {
-                    "/run/" => "<a href=\"A_R1.fastq.gz\">A</a> <a href='B_R1.fastq'>B</a> <a href=\"notes.txt\">notes</a>"u8.ToArray(),
+                    "/run/" => "<a href=\"A_R1.fastq.gz\">A</a> <a href='B_R1.fastq'>B</a> <a href=\"notes.txt\">notes</a> <a href='get?file=C_R1.fastq'>C</a> <a href='get?file=D_R1.fastq'>D</a>"u8.ToArray(),
                     "/run/A_R1.fastq.gz" => Gzip("@a\nACGT\n+\nIIII\n"),
+                    "/run/get" => System.Text.Encoding.ASCII.GetBytes($"@{context.Request.QueryString["file"]}\nGGGG\n+\nIIII\n"),
                     _ => "@b\nTTTT\n+\nIIII\n"u8.ToArray()
                 };
                 await context.Response.OutputStream.WriteAsync(body);
@@ -139,8 +167,9 @@ public class ViewModelTests
 
         Assert.Equal("@a\nACGT\n+\nIIII\n", File.ReadAllText(Path.Combine(destination, "FastQ", "A_R1.fastq")));
         Assert.Equal("@b\nTTTT\n+\nIIII\n", File.ReadAllText(Path.Combine(destination, "FastQ", "B_R1.fastq")));
+        Assert.Equal("@D_R1.fastq\nGGGG\n+\nIIII\n", File.ReadAllText(Path.Combine(destination, "FastQ", "D_R1.fastq")));
         Assert.Equal(Path.Combine(destination, "FastQ"), viewModel.FastqFolderPath);
-        Assert.Equal("2 sequencing file(s)", viewModel.FastqStatus);
+        Assert.Equal("4 sequencing file(s)", viewModel.FastqStatus);
     }
 
     [Fact]

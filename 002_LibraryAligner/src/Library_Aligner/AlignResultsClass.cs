@@ -57,8 +57,8 @@ namespace Library_Aligner
             if (SpaceDifference < 0)
             {
                 // A Location right of the shared start trims leading characters instead of
-                // padding.
-                return seq.Substring(-SpaceDifference);
+                // padding, all of them when it lies past the sequence's end.
+                return seq.Substring(System.Math.Min(-SpaceDifference, seq.Length));
             }
             else
                 return new string(' ', SpaceDifference) + seq;

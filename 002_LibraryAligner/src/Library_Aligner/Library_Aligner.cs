@@ -62,14 +62,15 @@ namespace Library_Aligner
             SetupSchemas();
 
             // Each early return here leaves before Save, so a failed run writes no settings file.
-            if (!new DirectoryInfo(S.PathFastQToSearch).Exists)
+            if (!Directory.Exists(S.PathFastQToSearch))
             {
                 Message("Couldn't find the folder where the sequences are supposed to be.", true, false, progress);
                 return;
             }
 
-            // PathReferenceList must be a folder. Every file in it is imported.
-            if (!new DirectoryInfo(S.PathReferenceList).Exists)
+            // PathReferenceList must be a folder. Every file in it is imported. An empty path, as in
+            // the defaults, counts as missing.
+            if (!Directory.Exists(S.PathReferenceList))
             {
                 Message("Couldn't find sequences to search for. Make a tab-delimited text file with the identifier in column one and the sequence in column two.", true, true, progress);
                 return;
@@ -178,7 +179,7 @@ namespace Library_Aligner
         }
         public static void Load()
         {
-            Load(SavePath);
+            S = Load(SavePath);
         }
         public static Store Load(string LoadPath)
         {
@@ -192,7 +193,7 @@ namespace Library_Aligner
 
                 // The first choice is a timestamped copy in the reference folder. Any failure,
                 // such as a missing folder, falls back to SavePath.
-                Save(Path.Combine(S.PathReferenceList, DateTime.Now.ToString("yyyyMMdd_hhmm") + "_Settings.xml"));
+                Save(Path.Combine(S.PathReferenceList, DateTime.Now.ToString("yyyyMMdd_HHmm") + "_Settings.xml"));
             }
             catch
             {

@@ -61,14 +61,15 @@ namespace Library_Aligner
         }
 
         /// <summary>
-        /// The key is the uppercased full name and the index name is the extension-less name with
-        /// its case unchanged. Example: "lib1.txt" gives "LIB1.TXT" and "lib1".
+        /// The key is the uppercased full name and the index name is the uppercased extension-less
+        /// name, as GetIndexFrom_IndexFI matches against uppercased file names. Example: "lib1.txt"
+        /// gives "LIB1.TXT" and "LIB1".
         /// </summary>
         public short Get_orAdd_ReferenceIndex(string FileName)
         {
             if (!ReferenceName_rIndex_Hash.ContainsKey(FileName.ToUpper()))
             {
-                Add(FileName.ToUpper(), System.IO.Path.GetFileNameWithoutExtension(FileName));
+                Add(FileName.ToUpper(), System.IO.Path.GetFileNameWithoutExtension(FileName).ToUpper());
             }
             return (ReferenceName_rIndex_Hash[FileName.ToUpper()]);
         }

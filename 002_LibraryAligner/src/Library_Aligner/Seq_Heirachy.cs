@@ -152,8 +152,10 @@ namespace Library_Aligner
                         }
                         // Combines the distances as a Euclidean norm. For example, 0.3 and 0.4
                         // give sqrt(0.09 + 0.16) = 0.5.
+                        // Each missing sequence keeps the distance from its first visit, when all its
+                        // distances to the node are still there.
                         sumdist = Math.Sqrt(sumdist);
-                        BigDistanceHash["NewSeq"] = sumdist;
+                        BigDistanceHash.TryAdd(tt, sumdist);
                     }
                 }
             }

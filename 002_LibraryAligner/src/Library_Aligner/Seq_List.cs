@@ -69,7 +69,7 @@ namespace Library_Aligner
             // The reference index is keyed by the file name including its extension.
             var fileRefInt = Prefs.Get_orAdd_ReferenceIndex(FileAsFile.Name);
 
-            var sr = new StreamReader(FilePath);
+            using var sr = new StreamReader(FilePath);
             // This line is not discarded; it goes through the loop and is dropped only by the
             // header tests below.
             var line = sr.ReadLine();   // read the header line
@@ -156,9 +156,8 @@ namespace Library_Aligner
             try
             {
                 LegacyProgress.Report("Importing sequences…", 0);
-                StreamWriter SW = null;
-                if (ExportPath_Table != "")
-                    SW = new StreamWriter(ExportPath_Table);
+                // Disposed when the try block is left, so a failed import still closes the table.
+                using StreamWriter SW = ExportPath_Table != "" ? new StreamWriter(ExportPath_Table) : null;
 
                 var DirAsDir = new DirectoryInfo(FolderPath);
                 var files = DirAsDir.GetFiles("*.txt");
@@ -206,7 +205,7 @@ namespace Library_Aligner
 
         internal void Export_RefLong(Aligner A, string FullName, Library_Preference LibraryPref)
         {
-            var SW = new StreamWriter(FullName);
+            using var SW = new StreamWriter(FullName);
             var IndicesToReport = LibraryPref.UnMatched; // IndexToReport to include in "wide" format
             // Writes the header and a placeholder row; RefSeq may be null because that path
             // returns before using it. List must not be empty.
@@ -373,9 +372,9 @@ namespace Library_Aligner
                     else
                     {
                         var SearchText = Schema.ListStatics[Schema.ListFull[iSchemaPartIndex]];
-                        // IndexOf searches from the start of seq, not from iMovingStart, so the
-                        // first occurrence anywhere is taken, even inside an earlier part.
-                        iEnd = seq.IndexOf(SearchText);
+                        // IndexOf searches from iMovingStart, so an occurrence inside an earlier
+                        // part is not taken.
+                        iEnd = seq.IndexOf(SearchText, iMovingStart);
                         // if this is supposed to be in the sequence, but does not exist, 
                         if (iEnd < 0)
                         {

@@ -74,8 +74,15 @@ internal sealed class AlignmentEngineRunner
         finally
         {
             // Runs on success, failure and cancellation alike, removing the staged copy before the
-            // gate is released.
-            Directory.Delete(stagingFolder, recursive: true);
+            // gate is released; a copy still in use is left behind, so the gate is always released
+            // and the run's own error is not masked.
+            try
+            {
+                Directory.Delete(stagingFolder, recursive: true);
+            }
+            catch (IOException)
+            {
+            }
             LegacyOperationRunner.Gate.Release();
         }
     }

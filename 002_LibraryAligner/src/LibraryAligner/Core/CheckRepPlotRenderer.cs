@@ -314,9 +314,10 @@ public static class CheckRepPlotRenderer
 
     internal static void SavePng(SKBitmap bitmap, string outputPath)
     {
+        // The full path gives a bare file name the working directory as its folder.
         // GetDirectoryName returns null for a root path, in which case the directory falls back to
         // the working directory.
-        Directory.CreateDirectory(Path.GetDirectoryName(outputPath) ?? ".");
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(outputPath)) ?? ".");
         using var image = SKImage.FromBitmap(bitmap);
         using var data = image.Encode(SKEncodedImageFormat.Png, 100);
         using var stream = File.Create(outputPath);

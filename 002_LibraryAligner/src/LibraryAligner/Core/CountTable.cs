@@ -97,9 +97,9 @@ public sealed class CountTable {
         // log2(3.5), about 1.81.
         foreach (CountTableEntry entry in entries) {
             double total = totalsByIndex.GetValueOrDefault(entry.Index);
-            // An index whose total is zero or negative gets 0 instead of a division by zero or the
-            // log of a negative number.
-            entry.LogNormalizedReads = total <= 0
+            // An index whose total is zero or negative, or a negative count large enough to take
+            // the log of zero or less, gets 0 instead of a division by zero or NaN.
+            entry.LogNormalizedReads = total <= 0 || 10_000 * entry.Reads / total <= -1
                 ? 0
                 : Math.Log2(1 + 10_000 * entry.Reads / total);
         }
@@ -121,13 +121,15 @@ public sealed class CountTable {
         new(header.Where(char.IsLetterOrDigit).Select(char.ToLowerInvariant).ToArray());
 
     /// <summary>
-    /// Invariant culture is tried first, so "1,234.5" always reads as 1234.5; the current culture
-    /// is only a fallback for values the invariant parse rejects.
+    /// Invariant culture, without thousands separators, is tried first, so "1234.5" always reads
+    /// as 1234.5; the current culture is the fallback for values the invariant parse rejects, so
+    /// "2,5" from a comma-decimal locale reads as 2.5 there and "1,234.5" as 1234.5 where the comma
+    /// groups thousands.
     /// </summary>
     private static bool TryParseReads(string value, out double reads) =>
         double.TryParse(
             value,
-            NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent,
+            NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent,
             CultureInfo.InvariantCulture,
             out reads)
         || double.TryParse(

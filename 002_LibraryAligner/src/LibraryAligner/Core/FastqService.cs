@@ -52,6 +52,13 @@ public sealed partial class FastqService : IFastqService
             // Decoding turns escapes such as "%20" into the characters used for the local file
             // name.
             var fileName = Path.GetFileName(WebUtility.UrlDecode(uri.LocalPath));
+            // Links that share one endpoint and pick their file in the query string, such as
+            // "get?file=a.fastq.gz", are named after the query value that names the read file.
+            if (!NamesReadFile(fileName))
+            {
+                fileName = Path.GetFileName(uri.Query.Split('?', '&', '=').Select(WebUtility.UrlDecode)
+                    .LastOrDefault(part => NamesReadFile(part!)) ?? fileName);
+            }
             // Gzip files go to "FastQ_gz". PrepareFolderAsync later decompresses them into
             // "FastQ".
             var destination = Path.Combine(IsGzip(fileName) ? compressedFolder : fastqFolder, fileName);
@@ -239,7 +246,7 @@ public sealed partial class FastqService : IFastqService
             var raw = WebUtility.HtmlDecode(match.Groups["url"].Value);
             // This is a substring test, so a match anywhere in the link counts, including its
             // query string.
-            if (!raw.Contains(".fastq", StringComparison.OrdinalIgnoreCase) && !raw.Contains(".fq", StringComparison.OrdinalIgnoreCase))
+            if (!NamesReadFile(raw))
             {
                 continue;
             }
@@ -255,6 +262,9 @@ public sealed partial class FastqService : IFastqService
         // The set removes duplicate links, and sorting gives a stable download order.
         return uris.OrderBy(uri => uri.AbsoluteUri, StringComparer.OrdinalIgnoreCase).ToArray();
     }
+
+    private static bool NamesReadFile(string text) =>
+        text.Contains(".fastq", StringComparison.OrdinalIgnoreCase) || text.Contains(".fq", StringComparison.OrdinalIgnoreCase);
 
     private static bool IsGzip(string path) => path.EndsWith(".gz", StringComparison.OrdinalIgnoreCase);
 
