@@ -31,8 +31,8 @@ public partial class MainWindow : Window
 
         _viewModel = viewModel;
         InitializeComponent();
-        CountsResultList.ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildFirstItemText());
-        AdvancedResultList.ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildSecondItemText());
+        CountsResultList.ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildCountsResultItem());
+        AdvancedResultList.ItemTemplate = new FuncDataTemplate<string>((_, _) => BuildAdvancedResultItem());
         // DataContext is set after InitializeComponent, once the controls loaded from markup exist
         // to receive it.
         DataContext = _viewModel;

@@ -9,7 +9,7 @@ namespace LibraryAligner.App {
         /// <summary>
         /// Each call returns a new TextBlock, so item lines never share a control.
         /// </summary>
-        private static Control BuildFirstItemText() {
+        private static Control BuildCountsResultItem() {
             var text = new TextBlock {
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 Margin = new Thickness(6, 3),
@@ -21,7 +21,7 @@ namespace LibraryAligner.App {
             return text;
         }
 
-        private static Control BuildSecondItemText() {
+        private static Control BuildAdvancedResultItem() {
             var text = new TextBlock {
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 Margin = new Thickness(6, 3),
