@@ -218,12 +218,12 @@ public static class CheckRepPlotRenderer
         // middle two.
         var median = reads[reads.Length / 2];
         var missing = Math.Max(0, guideCount - entries.Count);
-        var topCount = Math.Max(1, (int)Math.Ceiling(reads.Length * .10));
+        var bottomCount = Math.Max(1, (int)Math.Ceiling(reads.Length * .10));
         var jackpotCount = Math.Max(1, (int)Math.Ceiling(reads.Length * .05));
         var total = reads.Sum();
-        // Despite the variable name, reads.Take(topCount) takes the smallest 10% because reads is
-        // sorted ascending, which matches the "lowest (bottom 10%)" label.
-        var low = total <= 0 ? 0 : reads.Take(topCount).Sum() / total;
+        // reads is sorted ascending, so reads.Take(bottomCount) takes the smallest 10%, the "lowest
+        // (bottom 10%)" label.
+        var low = total <= 0 ? 0 : reads.Take(bottomCount).Sum() / total;
         var jackpot = total <= 0 ? 0 : reads.TakeLast(jackpotCount).Sum() / total;
         // Dividing 0.1 by the bottom-10% share gives the representation factor; with that share at
         // 2%, rF is 5. A zero share gives infinity, which is shown as "∞".

@@ -61,13 +61,13 @@ namespace Library_Aligner
                         _SequenceOrderHash.Add(x, _SequenceOrderTrack++);
                 }
 
-                var xx = BigDistHashKey(dmrp.SeqList[0], dmrp.SeqList[1]);
+                var pairKey = BigDistHashKey(dmrp.SeqList[0], dmrp.SeqList[1]);
 
-                if (!BigDistanceHash.ContainsKey(xx))
-                    BigDistanceHash.Add(xx, dmrp.Distance);
+                if (!BigDistanceHash.ContainsKey(pairKey))
+                    BigDistanceHash.Add(pairKey, dmrp.Distance);
 
-                if (!BigDMRPHash.ContainsKey(xx))
-                    BigDMRPHash.Add(xx, dmrp);
+                if (!BigDMRPHash.ContainsKey(pairKey))
+                    BigDMRPHash.Add(pairKey, dmrp);
             }
         }
 
@@ -129,22 +129,22 @@ namespace Library_Aligner
 
             foreach (var x in cn.SeqHash)
             {
-                foreach (var vv in PairHash[x.Key]) //try to find the missing matches
+                foreach (var pair in PairHash[x.Key]) //try to find the missing matches
                 {
-                    // tt is a sequence from vv that is not yet in the node. It is empty when vv
-                    // lies wholly inside the node.
-                    var tt = cn.SeqNotInCommon(vv);
-                    if (tt != String.Empty)
+                    // missingSequence is a sequence from pair that is not yet in the node. It is
+                    // empty when pair lies wholly inside the node.
+                    var missingSequence = cn.SeqNotInCommon(pair);
+                    if (missingSequence != String.Empty)
                     {
-                        var array = new List<double>(cn.SeqHash.Count);
+                        var distances = new List<double>(cn.SeqHash.Count);
                         double sumdist = 0.0;
                         //Calculate from B to All the other sequences in the hash.
                         foreach (var y in cn.SeqHash)
                         {
-                            var hashKey = BigDistHashKey(tt, y.Key);
+                            var hashKey = BigDistHashKey(missingSequence, y.Key);
                             if (BigDistanceHash.ContainsKey(hashKey))
                             {
-                                array.Add(BigDistanceHash[hashKey]);
+                                distances.Add(BigDistanceHash[hashKey]);
                                 sumdist += Math.Pow(BigDistanceHash[hashKey], 2.0);
                                 // Removing the entry keeps this distance from being counted again.
                                 BigDistanceHash.Remove(hashKey);
@@ -155,7 +155,7 @@ namespace Library_Aligner
                         // Each missing sequence keeps the distance from its first visit, when all its
                         // distances to the node are still there.
                         sumdist = Math.Sqrt(sumdist);
-                        BigDistanceHash.TryAdd(tt, sumdist);
+                        BigDistanceHash.TryAdd(missingSequence, sumdist);
                     }
                 }
             }
