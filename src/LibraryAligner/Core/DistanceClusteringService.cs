@@ -55,7 +55,7 @@ public sealed class DistanceClusteringService : IDistanceClusteringService
                 Library_Aligner.DistanceMatrix.Export(results, output);
                 LegacyProgress.Report("Distance clustering complete.", 100);
                 return OperationResult.Success(
-                    (string)$"Distance clustering complete for {sequences.Length:N0} sequences.",
+                    $"Distance clustering complete for {sequences.Length:N0} sequences.",
                     new[] { output });
             }).ConfigureAwait(false);
     }

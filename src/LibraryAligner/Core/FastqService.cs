@@ -114,7 +114,7 @@ public sealed partial class FastqService : IFastqService
                 AlignmentStage.PreparingFastq));
 
             await using var source = File.OpenRead(sourcePath);
-            await using (var gzip = new GZipStream(source, System.IO.Compression.CompressionMode.Decompress))
+            await using (var gzip = new GZipStream(source, CompressionMode.Decompress))
             {
                 await using var target = File.Create(destinationPath);
                 await gzip.CopyToAsync(target, cancellationToken).ConfigureAwait(false);

@@ -1,5 +1,4 @@
 using SkiaSharp;
-using System.Xml.Serialization;
 
 namespace LibraryAligner.Core;
 

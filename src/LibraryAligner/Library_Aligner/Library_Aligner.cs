@@ -4,13 +4,11 @@ using System.Collections;
 using System.Threading;
 using System.Linq;
 using System.Xml.Serialization;
-using System.Runtime.CompilerServices;
 using static Library_Aligner.Aligner;
 using System.ComponentModel;
 using System.Reflection;
 using System.IO;
 using static Library_Aligner.Seq_List;
-using SkiaSharp;
 
 namespace Library_Aligner
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Xml.Serialization;
 using LibraryAligner.Core;
 
 namespace Library_Aligner
@@ -580,7 +579,7 @@ namespace Library_Aligner
                 // one throws here.
                 var TotalReads = (double)A.SourceStats[IndicesToReport[i]].Sequences;
                 var TotalReads_Failures = (double)A.SourceStats[IndicesToReport[i]].Sequences_Failed;
-                var MappedReads = (double)A.SourceStats[IndicesToReport[i]].Sequences_Mapped;
+                var MappedReads = A.SourceStats[IndicesToReport[i]].Sequences_Mapped;
                 // Without SkipRankings, CalculateRanks must have run with these names, or the
                 // lookup throws.
                 var Rank_Percent = (Seq_List.SkipRankings) ? -1.0 : ResultsSource_RankPercent[Reference_Index + " " + IndicesToReport[i]];
