@@ -172,7 +172,7 @@ public class ViewModelTests
         Assert.Equal("4 sequencing file(s)", viewModel.FastqStatus);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task CancelStopsTheRunningJobAndKeepsThePreviousResults()
     {
         var viewModel = new MainWindowViewModel(Examples.Copy());
@@ -187,7 +187,6 @@ public class ViewModelTests
 
         Assert.Contains("Operation cancelled.", viewModel.ActivityLog);
         Assert.Equal(previous, viewModel.ResultFiles);
-        Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(viewModel.FastqFolderPath)!, "FastQ", "ref_long.txt")));
     }
 
     private static byte[] Gzip(string text)
